@@ -132,7 +132,6 @@ namespace NinjaTrader.NinjaScript.Indicators
         public bool IsInHitTest
         { get; set; }
 
-
         // The chart's thread where there is a chart.
         public Dispatcher Dispatcher
         {
