@@ -1306,6 +1306,8 @@ namespace NinjaTrader.NinjaScript.Indicators
                         RenderTarget.FillRectangle(new RectangleF(x1, bottom, barWidth, barBottom), brsh);
                     }
                 }
+                barBrushDx.Dispose();
+                vaBrushDx.Dispose();
             }
             catch (Exception e)
             {
