@@ -1670,7 +1670,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             public DateTime Start, End;
             public double Poc, ValueAreaHigh, ValueAreaLow, Vol, ValueAreaPercent;
             public int instId;
-            static int ic;
+            static int instanceCount;
             public SortedList<double, double> VolPrices;
 
             VolProfile()
@@ -1678,7 +1678,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 // private because we need Start, End
             }
 
-            public VolProfile(DateTime start, DateTime end, int vap)
+            public VolProfile(DateTime start, DateTime end, int valueAreaPercent)
             {
                 this.Start = start;
                 this.End = end;
@@ -1687,8 +1687,8 @@ namespace NinjaTrader.NinjaScript.Indicators
                 this.ValueAreaLow = 0;
                 this.Vol = 0;
                 this.VolPrices = new SortedList<double, double>();
-                this.ValueAreaPercent = vap;
-                this.instId = ic++;
+                this.ValueAreaPercent = valueAreaPercent;
+                this.instId = instanceCount++;
             }
 
             public void AddTrade(double price, double vol)
@@ -1705,11 +1705,11 @@ namespace NinjaTrader.NinjaScript.Indicators
                     Poc = price;
             }
 
-            public void UpdateValueArea(Indicator i)
+            public void UpdateValueArea(Indicator indicator)
             {
                 if (!VolPrices.ContainsKey(Poc)) return;
 
-                double ic = VolPrices[Poc];
+                double valueAreaVol = VolPrices[Poc];
                 int sumNeeded = (int)(Vol * (ValueAreaPercent / 100.0));
 
                 int pocPrevKeysIndx = 2;
@@ -1718,7 +1718,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 ValueAreaHigh = Poc;
                 ValueAreaLow = Poc;
 
-                while (ic < sumNeeded)
+                while (valueAreaVol < sumNeeded)
                 {
                     double vol_down = 0;
                     if (currIdx - pocPrevKeysIndx >= 0)
@@ -1730,7 +1730,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                         }
                         catch (Exception)
                         {
-                            i.Print(currIdx - pocPrevKeysIndx);
+                            indicator.Print(currIdx - pocPrevKeysIndx);
                             throw;
                         }
                     }
@@ -1747,7 +1747,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
                     if (vol_up >= vol_down)
                     {
-                        ic += vol_up;
+                        valueAreaVol += vol_up;
 
                         if (currIdx + pocNextKeysIndx < VolPrices.Count)
                             ValueAreaHigh = VolPrices.Keys[currIdx + pocNextKeysIndx];
@@ -1756,7 +1756,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                     }
                     else
                     {
-                        ic += vol_down;
+                        valueAreaVol += vol_down;
                         if (currIdx - pocPrevKeysIndx >= 0)
                             ValueAreaLow = VolPrices.Keys[currIdx - pocPrevKeysIndx];
                         pocPrevKeysIndx += 2;
