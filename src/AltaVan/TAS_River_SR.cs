@@ -1338,7 +1338,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 
 
-        private void hz()
+        private void InstallDPNow()
         {
 
             this.installDP = false;
