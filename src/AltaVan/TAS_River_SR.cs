@@ -926,7 +926,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 }
                 catch (Exception e)
                 {
-                    Print(e.Message.ToString());
+                    Print(e.Message);
                 }
             }
         }
@@ -1462,7 +1462,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             }
             catch (Exception e)
             {
-                Print(e.Message.ToString());
+                Print(e.Message);
             }
         }
 
